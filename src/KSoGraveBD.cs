@@ -98,11 +98,11 @@ namespace KSoGraveBD
 				var obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				return obj == null ? DBNull.Value : obj;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException exception)
 			{
-				InicializaServer();
-				var obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				return obj == null ? DBNull.Value : obj;
+				// The server may have applied the delta before its reply was lost, so it is not sent
+				// again.
+				throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + Message);
 			}
 			catch (Exception exception)
 			{
@@ -521,14 +521,11 @@ namespace KSoGraveBD
 				pDataOUT = objDataOut;
 				return intRet;
 			}
-			catch (TimeoutException)
+			catch (TimeoutException exception)
 			{
-				InicializaServer();
-				var objData = (object[])pDataIN;
-				object[] objDataOut;
-				int intRet = com.EjecutarSQL(objData, out objDataOut, out pStError);
-				pDataOUT = objDataOut;
-				return intRet;
+				// The server may have run the statement before its reply was lost, so it is not sent
+				// again.
+				throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + Message);
 			}
 			catch (Exception exception)
 			{

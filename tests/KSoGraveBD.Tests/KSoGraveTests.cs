@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace KSoGraveBD.Tests
@@ -179,6 +180,40 @@ namespace KSoGraveBD.Tests
 			Assert.Equal("7", Text(grave.AS_GetRecords("again", -1, out count, 0, "", ref parameters, ref owner)));
 			object data;
 			Assert.Equal(0, grave.Generic(DBNull.Value, out data));
+		}
+
+		[Fact]
+		public void WritesWhoseReplyIsLostAreNotSentAgain()
+		{
+			Login();
+			Sql("create table lost(a)");
+			var other = new KSoGrave();
+			other.Set_Appserver("localhost", port.ToString());
+			object row;
+			string error;
+			other.ProgramLogin(login, out row, out error);
+			// The server still runs the insert and the queued delta when it restarts under both calls.
+			Exception sql = null, updates = null;
+			var first = new Thread(() => sql = Record.Exception(() => Sql("insert into lost values (1); with recursive c(x) as (select 1 union all select x + 1 from c where x < 20000000) select count(*) from c")));
+			var second = new Thread(() => updates = Record.Exception(() =>
+			{
+				int errors;
+				other.AS_ApplyUpdates("lost", Encoding.UTF8.GetBytes("2"), -1, out errors, ref owner);
+			}));
+			first.Start();
+			Thread.Sleep(500);
+			second.Start();
+			Thread.Sleep(500);
+			host.Close();
+			host = KSoGraveWCF.Program.Open(port);
+			first.Join();
+			second.Join();
+			Assert.IsType<COMException>(sql);
+			Assert.IsType<COMException>(updates);
+
+			grave.Set_Appserver("localhost", port.ToString());
+			Login();
+			Assert.Equal(new object[] { new object[] { 1L }, new object[] { "2" } }, Sql("select a from lost order by a"));
 		}
 	}
 }
