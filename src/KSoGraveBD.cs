@@ -68,13 +68,17 @@ namespace KSoGraveBD
 		}
 		/// <summary>
 		/// Keeps both values so a reconnect can rebuild the channel. Each call creates a new
-		/// channel and drops the previous one without closing it.
+		/// channel and aborts the previous one, which may be dead after a timeout.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
 			g_valueA = valueA;
 			g_valueB = valueB;
 			var wrapper = new ServiceWrapper<IKSoGraveWCF>(valueA, valueB);
+			if (com != null)
+			{
+				((IClientChannel)com).Abort();
+			}
 			com = wrapper.Channel;
 		}
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
