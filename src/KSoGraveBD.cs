@@ -29,8 +29,8 @@ namespace KSoGraveBD
 		private object g_data_in;
 		private object g_data_out;
 		private string g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_host;
+		private string g_port;
 		/// <summary>
 		/// Fixed Spanish text shown when a call fails from timeout or a dropped connection. It
 		/// tells the user the idle time was exceeded and asks them to sign in again.
@@ -56,7 +56,7 @@ namespace KSoGraveBD
 		/// </summary>
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_host, g_port);
 			// A return of 1 from ProgramLogin is treated as a failed login and raised with the
 			// service's error text. ProgramLogin itself returns 0 on a connection failure or
 			// timeout, so a second failure here passes unnoticed and the retry in the caller meets
@@ -67,13 +67,14 @@ namespace KSoGraveBD
 			}
 		}
 		/// <summary>
-		/// Keeps both values so a reconnect can rebuild the channel. Each call creates a new
-		/// channel and aborts the previous one, which may be dead after a timeout.
+		/// Keeps the host name (valueA) and TCP port (valueB) so a reconnect can rebuild the channel.
+		/// Each call creates a new channel and aborts the previous one, which may be dead after a
+		/// timeout.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_host = valueA;
+			g_port = valueB;
 			var wrapper = new ServiceWrapper<IKSoGraveWCF>(valueA, valueB);
 			if (com != null)
 			{
