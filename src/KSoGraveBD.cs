@@ -312,9 +312,8 @@ namespace KSoGraveBD
 				g_data_in = p_data_in;
 				// p_data_in must be an object[]; any other value throws and is reported through
 				// the general catch below. See the interface comments for the expected elements.
-				var pDataIN = (object[])p_data_in;
 				object[] Params;
-				int intRet = com.ProgramLogin(pDataIN, out Params, out p_txtError);
+				int intRet = com.ProgramLogin((object[])p_data_in, out Params, out p_txtError);
 				p_data_out = Params;
 				return intRet;
 			}
@@ -384,8 +383,7 @@ namespace KSoGraveBD
 		{
 			try
 			{
-				DateTime objData = com.BuscarFechaServidor();
-				return objData;
+				return com.BuscarFechaServidor();
 			}
 			catch (FaultException exception)
 			{
@@ -432,9 +430,8 @@ namespace KSoGraveBD
 		{
 			try
 			{
-				var pArrProgramaIn = (object[])pArrPrograma;
 				object[] objData;
-				com.BuscarPathProgramaArreglo(pArrProgramaIn, pStParams, pStTipUsua, pStCodUsua, out objData);
+				com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out objData);
 				pDataOUT = objData;
 			}
 			catch (FaultException exception)
@@ -458,9 +455,7 @@ namespace KSoGraveBD
 		{
 			try
 			{
-				var objData = (object[])pDataIN;
-				Int32 intRet = com.GenerarRMT(objData);
-				return intRet;
+				return com.GenerarRMT((object[])pDataIN);
 			}
 			catch (FaultException exception)
 			{
@@ -483,8 +478,7 @@ namespace KSoGraveBD
 		{
 			try
 			{
-				var objData = (object[])pDataIN;
-				com.AsignaEmpresa(objData);
+				com.AsignaEmpresa((object[])pDataIN);
 			}
 			catch (FaultException exception)
 			{
@@ -507,9 +501,8 @@ namespace KSoGraveBD
 		{
 			try
 			{
-				var objData = (object[])pDataIN;
 				object[] objDataOut;
-				int intRet = com.EjecutarSQL(objData, out objDataOut, out pStError);
+				int intRet = com.EjecutarSQL((object[])pDataIN, out objDataOut, out pStError);
 				pDataOUT = objDataOut;
 				return intRet;
 			}
@@ -520,9 +513,8 @@ namespace KSoGraveBD
 			catch (CommunicationException)
 			{
 				InicializaServer();
-				var objData = (object[])pDataIN;
 				object[] objDataOut;
-				int intRet = com.EjecutarSQL(objData, out objDataOut, out pStError);
+				int intRet = com.EjecutarSQL((object[])pDataIN, out objDataOut, out pStError);
 				pDataOUT = objDataOut;
 				return intRet;
 			}
