@@ -6,8 +6,6 @@ using KSoGraveBD.ServiceReference;
 
 namespace KSoGraveBD
 {
-	#region
-
 	/// <summary>
 	/// The COM GUID, ProgId and interface layout are fixed for existing COM clients. With AutoDual
 	/// the class interface depends on member order, so adding or reordering public members changes
@@ -607,6 +605,4 @@ namespace KSoGraveBD
 
 		#endregion
 	}
-
-	#endregion
 }
